@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.Runtime;
 using Autodesk.AutoCAD.ApplicationServices;
-using Autodesk.AutoCAD.DatabaseServices;
 using Autodesk.AutoCAD.Ribbon;
 using System;
 using System.Collections.Generic;
@@ -401,8 +400,9 @@ namespace GaltaVik
 
                 System.Windows.Media.Imaging.BitmapImage bmp = new System.Windows.Media.Imaging.BitmapImage();
                 bmp.BeginInit();
-                // The stream is left at its end after Save; the decoder is given it as is and the
-                // stream is not disposed here.
+                // Save leaves the stream at its end and the decoder reads from the current
+                // position, so it is rewound first; the stream is not disposed here.
+                stream.Position = 0;
                 bmp.StreamSource = stream;
                 bmp.EndInit();
 
