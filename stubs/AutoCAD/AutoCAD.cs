@@ -104,7 +104,7 @@ namespace Autodesk.AutoCAD.Ribbon
 
 namespace Autodesk.Windows
 {
-    public enum RibbonItemSize { Standard, Large }
+    public enum RibbonItemSize { Large }
 
     public class RibbonControl
     {
