@@ -1,6 +1,5 @@
 using Autodesk.AutoCAD.ApplicationServices;
 using Autodesk.Windows;
-using GaltaVik;
 using Xunit;
 
 namespace GaltaVik.Tests
