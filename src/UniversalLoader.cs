@@ -198,7 +198,6 @@ namespace GaltaVik
                 Autodesk.AutoCAD.Ribbon.RibbonPaletteSet palletSet = RibbonServices.RibbonPaletteSet;
                 palletSet.Loaded += new EventHandler(RibbonLoaded);
                 IsPalleteCreated = true;
-                InitializeRibbon();
             }
             catch (System.Exception)
             {
@@ -207,6 +206,7 @@ namespace GaltaVik
                 RibbonServices.RibbonPaletteSetCreated += onPalletCreated;
                 IsPalleteCreated = false;
             }
+            InitializeRibbon();
         }
 
         /////////////////////////////////////////////////////
@@ -372,14 +372,14 @@ namespace GaltaVik
             public event EventHandler CanExecuteChanged;
             public void Execute(object parameter)
             {
-                // Uses the active document at click time; with no document open doc is null.
+                // Uses the active document at click time; with no document open nothing is sent.
                 Document doc = Autodesk.AutoCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
                 if (parameter is Autodesk.Windows.RibbonButton)
                 {
                     Autodesk.Windows.RibbonButton rb = parameter as Autodesk.Windows.RibbonButton;
                     // The leading underscore asks for the global command name so it works under
                     // any host language, and the trailing space acts as Enter.
-                    if (rb.Id == Btn1Id) doc.SendStringToExecute("_SBND ", true, false, true);
+                    if (rb.Id == Btn1Id && doc != null) doc.SendStringToExecute("_SBND ", true, false, true);
                 }
             }
         }
