@@ -195,8 +195,7 @@ namespace GaltaVik
             try
             {
                 CurrentRibbon = RibbonServices.RibbonPaletteSet.RibbonControl;
-                Autodesk.AutoCAD.Ribbon.RibbonPaletteSet palletSet = RibbonServices.RibbonPaletteSet;
-                palletSet.Loaded += new EventHandler(RibbonLoaded);
+                RibbonServices.RibbonPaletteSet.Loaded += new EventHandler(RibbonLoaded);
                 IsPalleteCreated = true;
             }
             catch (System.Exception)
@@ -357,8 +356,7 @@ namespace GaltaVik
             if (!IsPalleteCreated)
             {
                 CurrentRibbon = RibbonServices.RibbonPaletteSet.RibbonControl;
-                Autodesk.AutoCAD.Ribbon.RibbonPaletteSet palletSet = RibbonServices.RibbonPaletteSet;
-                palletSet.Loaded += new EventHandler(RibbonLoaded);
+                RibbonServices.RibbonPaletteSet.Loaded += new EventHandler(RibbonLoaded);
             }
             IsPalleteCreated = true;
         }
